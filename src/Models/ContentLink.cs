@@ -1,0 +1,12 @@
+/*
+ * Content reference of an entry; only Id is read, and it becomes the document's _id field.
+ */
+namespace Optimizely.Commerce.GraphSearchProvider.Models
+{
+    internal class ContentLink
+    {
+        public int Id { get; set; } = default!;
+        public int WorkId { get; set; } = default!;
+        public string ProviderName { get; set; } = string.Empty;
+    }
+}
