@@ -20,5 +20,10 @@ namespace Optimizely.Commerce.GraphSearchProvider.Models
 
         public string Name { get; set; }
         public Type Type { get; set; }
+
+        // Properties that several entry types share are equal by name and type, so Distinct merges them.
+        public override bool Equals(object? obj) => obj is EntryProperty other && Name == other.Name && Type == other.Type;
+
+        public override int GetHashCode() => HashCode.Combine(Name, Type);
     }
 }
