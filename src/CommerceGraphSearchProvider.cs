@@ -75,9 +75,9 @@ namespace Optimizely.Commerce.GraphSearchProvider
                     return new GraphSearchResult(new Dictionary<string, CatalogEntrySection>(), criteria);
                 }
 
-                // Escapes each double quote that is not already preceded by a backslash: say "hi"
-                // becomes say \"hi\", while a\"b is left unchanged.
-                queryBuilderParams.SearchPhrase = Regex.Replace(queryBuilderParams.SearchPhrase, @"(?<!\\)""", "\\\"");
+                // Escapes each backslash, double quote and line break, so the phrase stays one
+                // GraphQL string: say "hi" becomes say \"hi\", and a\"b becomes a\\\"b.
+                queryBuilderParams.SearchPhrase = Regex.Replace(queryBuilderParams.SearchPhrase, "[\\\\\"\r\n]", m => m.Value == "\r" ? "\\r" : m.Value == "\n" ? "\\n" : "\\" + m.Value);
 
                 var queryBuilder = new GraphSearchQueryBuilder();
                 // The names of the discovered entry classes are passed to the deserializer along
@@ -101,7 +101,8 @@ namespace Optimizely.Commerce.GraphSearchProvider
         {
             try
             {
-                return JsonDocument.Parse(json).RootElement;
+                using var document = JsonDocument.Parse(json);
+                return document.RootElement.Clone();
             }
             catch
             {

@@ -106,11 +106,12 @@ namespace Optimizely.Commerce.GraphSearchProvider.Tests
                 Assert.Empty(results.Documents);
             }
 
-            var quoted = new TestHost();
+            // A quote is escaped once; a backslash or a line break is searched as it stands.
+            var quoted = new TestHost(TestHost.Document("TestVariant", 2, "a\\\"b"), TestHost.Document("TestVariant", 3, "red\nshirt"));
             quoted.Search("say \"hi\"");
-            quoted.Search("a\\\"b");
             Assert.Contains("match: \"say \\\"hi\\\"\"", quoted.Queries[0]);
-            Assert.Contains("match: \"a\\\"b\"", quoted.Queries[1]);
+            Assert.Equal([2], quoted.Search("a\\\"b").Documents.Select(d => (int)d["_id"]!.Value!));
+            Assert.Equal([3], quoted.Search("red\nshirt").Documents.Select(d => (int)d["_id"]!.Value!));
         }
 
         [Fact]
