@@ -37,7 +37,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
                         Name = "CommerceGraphSearchProvider",
                         Parameters = new Dictionary<string, string>
                         {
-                            { "queryBuilderType", "Optimizely.Commerce.GraphSearchProvider.GraphSearchQueryBuilder, Optimizely.Commerce.GraphSearchProvider.GraphSearchQueryBuilder" },
+                            { "queryBuilderType", "Optimizely.Commerce.GraphSearchProvider.Internal.GraphSearchQueryBuilder, Optimizely.Commerce.GraphSearchProvider" },
                             { "simulateFaceting", "true" }
                         },
                         Type = "Optimizely.Commerce.GraphSearchProvider.CommerceGraphSearchProvider, Optimizely.Commerce.GraphSearchProvider"
@@ -50,7 +50,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
                     commerceGraphSearchProviderOptions.Type = "Optimizely.Commerce.GraphSearchProvider.CommerceGraphSearchProvider, Optimizely.Commerce.GraphSearchProvider";
                     commerceGraphSearchProviderOptions.Parameters = new Dictionary<string, string>
                     {
-                            { "queryBuilderType", "Optimizely.Commerce.GraphSearchProvider.GraphSearchQueryBuilder, Optimizely.Commerce.GraphSearchProvider.GraphSearchQueryBuilder" },
+                            { "queryBuilderType", "Optimizely.Commerce.GraphSearchProvider.Internal.GraphSearchQueryBuilder, Optimizely.Commerce.GraphSearchProvider" },
                             { "simulateFaceting", "true" }
                     };
                 }

@@ -25,6 +25,7 @@ namespace Optimizely.Commerce.GraphSearchProvider.Tests
             Assert.Equal("CommerceGraphSearchProvider", entry.Name);
             Assert.IsType<CommerceGraphSearchProvider>(host.Provider);
             Assert.Equal("Optimizely.Commerce.GraphSearchProvider", Type.GetType(entry.Type)!.Assembly.GetName().Name);
+            Assert.Equal(typeof(GraphSearchQueryBuilder), Type.GetType(entry.Parameters["queryBuilderType"]));
             Assert.Equal("No Indexer", Assert.Single(host.Options.Indexers).Name);
         }
 
