@@ -77,14 +77,14 @@ namespace Optimizely.Commerce.GraphSearchProvider
         {
             // Exclude property on base attributes: CatalogEntryBase, VersionBase, ContentBase, etc.
             var baseEntryType = CommerceEntryTypeExtensions.BaseEntryTypes.Any(type => propertyInfo.DeclaringType != null
-                                                                                        && type.IsAssignableFrom(propertyInfo.DeclaringType)
+                                                                                        && propertyInfo.DeclaringType.IsAssignableFrom(type)
                                                                                         && propertyInfo.DeclaringType.Name != type.Name);
 
             // Property must have both SearchableAttribute = true && IncludeInDefaultSearchAttribute = true
             var searchableAttribute = propertyInfo.GetCustomAttribute<SearchableAttribute>();
             // Because | binds tighter than &&, a property without [Searchable] is rejected when
-            // its type is not string or when it is declared on a class derived from one of the
-            // base entry types (but not named like it). A property that has the attribute is
+            // its type is not string or when it is declared on a base class of one of the base
+            // entry types (but not named like it). A property that has the attribute is
             // rejected only when it is marked not searchable.
             if (searchableAttribute == null && propertyInfo.PropertyType != typeof(string) | baseEntryType
                 || searchableAttribute != null && !searchableAttribute.IsSearchable)
@@ -95,7 +95,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
             var includeDefaultSearchAttribute = propertyInfo.GetCustomAttribute<IncludeInDefaultSearchAttribute>();
             // The same precedence applies to IncludeInDefaultSearch, so both attributes must allow
             // the property. When an attribute is absent, the property must be a string that is not
-            // declared on a derived entry class.
+            // declared on a base class of the entry types.
             if (includeDefaultSearchAttribute == null && propertyInfo.PropertyType != typeof(string) | baseEntryType
                 || includeDefaultSearchAttribute != null && !includeDefaultSearchAttribute.IncludedInDefaultSearch)
             {

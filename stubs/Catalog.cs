@@ -3,12 +3,16 @@
  * the entry base classes that site entry classes derive from, catalog content, the
  * IncludeInDefaultSearch attribute, an in-memory catalog system and the reference converter.
  */
+using EPiServer.Commerce.Catalog.DataAnnotations;
 using EPiServer.Core;
+using EPiServer.DataAnnotations;
 
 namespace EPiServer.Commerce.Catalog.ContentTypes
 {
     public class EntryContentBase
     {
+        // Marked searchable, so discovery selects it and each answer carries the entry's code.
+        [Searchable, IncludeInDefaultSearch]
         public virtual string Code { get; set; } = string.Empty;
     }
 

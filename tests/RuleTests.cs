@@ -19,10 +19,10 @@ namespace Optimizely.Commerce.GraphSearchProvider.Tests
             new TestHost();
 
             // Left out: Price (decimal), Secret (not searchable), Hidden (not in default search),
-            // Internal (no IncludeInDefaultSearch), Untagged (no attributes on an entry class),
-            // Markup (backing type) and Warehouse (not virtual, so not on the content type).
+            // Internal (an int without IncludeInDefaultSearch), Markup (backing type) and Warehouse
+            // (not virtual, so not on the content type). Untagged, a plain string, needs no attributes.
             Assert.Equal(
-                ["Color", "Story", "Size", "Weight", "Notes", "Code", "Name", "DefaultImageUrl", "ContentLink.Id", "ContentLink.WorkId",
+                ["Color", "Story", "Size", "Weight", "Notes", "Untagged", "Code", "Name", "DefaultImageUrl", "ContentLink.Id", "ContentLink.WorkId",
                  "ContentLink.ProviderName", "Language.Name", "RelativePath", "_concreteType", "_score"],
                 typeof(TestVariant).GetEntryPropertiesByEntryType().Select(p => p.Name));
             // Color of TestVariant and TestProduct, and the defaults of every class, are merged.
@@ -42,10 +42,10 @@ namespace Optimizely.Commerce.GraphSearchProvider.Tests
             var scoped = queryBuilder.BuildGraphQuery(new QueryBuilderParameters { SearchPhrase = "42", Locale = ["ALL"], Limit = 20, CatalogNames = ["Fashion"] }, false);
 
             Assert.Contains("TestVariant(locale: [ALL], limit: 20, where: { _or: [ { Color: { match: \"red\" } }, { Story: { match: \"red\" } }, "
-                + "{ Notes: { match: \"red\" } }, { Code: { match: \"red\" } }, { Name: { match: \"red\" } } ] })", text);
+                + "{ Notes: { match: \"red\" } }, { Untagged: { match: \"red\" } }, { Code: { match: \"red\" } }, { Name: { match: \"red\" } } ] })", text);
             Assert.Contains("TestVariant(locale: [ALL], limit: 20, where: { _or: [ { Color: { match: \"42\" } }, { Story: { match: \"42\" } }, "
-                + "{ Size: { eq: 42 } }, { Weight: { eq: 42 } }, { Notes: { match: \"42\" } }, { Code: { match: \"42\" } }, "
-                + "{ Name: { match: \"42\" } }, { ContentLink: { Id: { eq: 42 } } } ] })", number);
+                + "{ Size: { eq: 42 } }, { Weight: { eq: 42 } }, { Notes: { match: \"42\" } }, { Untagged: { match: \"42\" } }, "
+                + "{ Code: { match: \"42\" } }, { Name: { match: \"42\" } }, { ContentLink: { Id: { eq: 42 } } } ] })", number);
             Assert.Contains("TestVariant(locale: [ALL], limit: 20, where: { _and: [ { CatalogId: { in: [3] } }, { _or: [ { Color: { match: \"42\" } }", scoped);
         }
 

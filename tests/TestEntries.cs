@@ -1,6 +1,7 @@
 /*
  * The test site's catalog entry classes. Discovery finds every one of them in each test, and
- * TestVariant holds one property for each rule that keeps a property out of the search.
+ * TestVariant holds one property for each rule that keeps a property out of the search, and a plain
+ * string that is kept.
  */
 using EPiServer.Commerce.Catalog.ContentTypes;
 using EPiServer.Commerce.Catalog.DataAnnotations;
@@ -36,7 +37,7 @@ namespace Optimizely.Commerce.GraphSearchProvider.Tests
         public virtual string Hidden { get; set; } = string.Empty;
 
         [Searchable]
-        public virtual string Internal { get; set; } = string.Empty;
+        public virtual int Internal { get; set; }
 
         public virtual string Untagged { get; set; } = string.Empty;
 
