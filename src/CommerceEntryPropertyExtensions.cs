@@ -76,9 +76,9 @@ namespace Optimizely.Commerce.GraphSearchProvider
         private static bool IsSearchableProperty(this PropertyInfo propertyInfo)
         {
             // Exclude property on base attributes: CatalogEntryBase, VersionBase, ContentBase, etc.
-            var baseEntryType = CommerceEntryTypeExtensions.BaseEntryTypes.Any(type => propertyInfo.DeclaringType != null
-                                                                                        && propertyInfo.DeclaringType.IsAssignableFrom(type)
-                                                                                        && propertyInfo.DeclaringType.Name != type.Name);
+            var isBaseEntryProperty = CommerceEntryTypeExtensions.BaseEntryTypes.Any(type => propertyInfo.DeclaringType != null
+                                                                                              && propertyInfo.DeclaringType.IsAssignableFrom(type)
+                                                                                              && propertyInfo.DeclaringType.Name != type.Name);
 
             // Property must have both SearchableAttribute = true && IncludeInDefaultSearchAttribute = true
             var searchableAttribute = propertyInfo.GetCustomAttribute<SearchableAttribute>();
@@ -86,7 +86,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
             // its type is not string or when it is declared on a base class of one of the base
             // entry types (but not named like it). A property that has the attribute is
             // rejected only when it is marked not searchable.
-            if (searchableAttribute == null && propertyInfo.PropertyType != typeof(string) | baseEntryType
+            if (searchableAttribute == null && propertyInfo.PropertyType != typeof(string) | isBaseEntryProperty
                 || searchableAttribute != null && !searchableAttribute.IsSearchable)
             {
                 return false;
@@ -96,7 +96,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
             // The same precedence applies to IncludeInDefaultSearch, so both attributes must allow
             // the property. When an attribute is absent, the property must be a string that is not
             // declared on a base class of the entry types.
-            if (includeDefaultSearchAttribute == null && propertyInfo.PropertyType != typeof(string) | baseEntryType
+            if (includeDefaultSearchAttribute == null && propertyInfo.PropertyType != typeof(string) | isBaseEntryProperty
                 || includeDefaultSearchAttribute != null && !includeDefaultSearchAttribute.IncludedInDefaultSearch)
             {
                 return false;

@@ -82,7 +82,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
                 var queryBuilder = new GraphSearchQueryBuilder();
                 // The names of the discovered entry classes are passed to the deserializer along
                 // with the raw data.
-                var dynamicEntryTypes = CommerceEntryTypeExtensions.GetAllEntryTypes().Select(x => x.Type.Name).ToArray();
+                var entryTypeNames = CommerceEntryTypeExtensions.GetAllEntryTypes().Select(x => x.Type.Name).ToArray();
                 var graphQuery = queryBuilder.BuildGraphQuery(queryBuilderParams, true);
                 var result = ParseJson(_client.Query(graphQuery, new { }));
                 // A failed parse yields a default JsonElement whose ValueKind is Undefined, so a
@@ -90,7 +90,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
                 if (result.ValueKind == JsonValueKind.Object && result.TryGetProperty("data", out var dataElement))
                 {
                     // A null from the deserializer is replaced by an empty dictionary.
-                    searchResults = new GraphSearchResult(GraphQLDeserializer.DeserializeDynamicSections(dataElement.GetRawText(), dynamicEntryTypes) ?? new Dictionary<string, CatalogEntrySection>(), criteria);
+                    searchResults = new GraphSearchResult(GraphQLDeserializer.DeserializeDynamicSections(dataElement.GetRawText(), entryTypeNames) ?? new Dictionary<string, CatalogEntrySection>(), criteria);
                 }
             }
 

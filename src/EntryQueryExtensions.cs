@@ -66,7 +66,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
                     // Ids are joined as a comma-separated string for the In operator, for example
                     // 3, 7. The per-property filters are wrapped in an _or group so that the
                     // catalog condition applies to every one of them.
-                    var catalogIds = GetCatalogIdByNames(searchParams.CatalogNames);
+                    var catalogIds = GetCatalogIdsByNames(searchParams.CatalogNames);
                     queryBuilder = queryBuilder.WhereAnd(
                         FilterExpression.Field("CatalogId", new StringFilterOperators().In(string.Join(", ", catalogIds), false)),
                         FilterExpression.Group("_or", searchFilters)
@@ -83,7 +83,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
                 }
                 else
                 {
-                    var catalogIds = GetCatalogIdByNames(searchParams.CatalogNames);
+                    var catalogIds = GetCatalogIdsByNames(searchParams.CatalogNames);
                     queryBuilder = queryBuilder.WhereAnd(FilterExpression.Field("CatalogId", new StringFilterOperators().In(string.Join(", ", catalogIds), false)),
                                                          FilterExpression.Field("_fulltext", new StringFilterOperators().Match(searchParams.SearchPhrase)));
                 }
@@ -92,7 +92,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
             return queryBuilder;
         }
 
-        private static IEnumerable<int> GetCatalogIdByNames(IEnumerable<string> catalogNames)
+        private static IEnumerable<int> GetCatalogIdsByNames(IEnumerable<string> catalogNames)
         {
             var catalogIds = new List<int>();
             // Names are sorted before joining, so [B, A] and [A, B] share the key

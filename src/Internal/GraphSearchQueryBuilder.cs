@@ -56,13 +56,13 @@ namespace Optimizely.Commerce.GraphSearchProvider.Internal
             var fields = entryType.Properties.Select(p => p.Name).ToArray();
 
             // Build the query
-            var queryResult = new TypeQueryBuilder(entryType.Type.Name)
+            var typeQuery = new TypeQueryBuilder(entryType.Type.Name)
                 .Fields(fields)
                 .Locales(parameters.Locale)
                 .Limit(parameters.Limit)
                 .BuildEntryQuery(entryType, parameters, isFullTextSearch)
                 .ToTypeQuery();
-            queryBuilder.AddQuery(queryResult);
+            queryBuilder.AddQuery(typeQuery);
         }
 
         public object BuildQuery(ISearchCriteria criteria)
