@@ -27,7 +27,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
         internal static IEnumerable<EntryProperty> GetAllEntryProperties()
         {
             var entryProperties = new List<EntryProperty>();
-            var cacheKey = $"CommerceGraphSearch:AllCatalogEntryProperties";
+            var cacheKey = "CommerceGraphSearch:AllCatalogEntryProperties";
 
             // A miss is detected only by a null Get. On a hit the entry is read a second time, and
             // a cached value that is not a List<EntryProperty> yields an empty list.

@@ -19,7 +19,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
         internal static IEnumerable<CatalogEntryType> GetAllEntryTypes()
         {
             var catalogEntryTypes = new List<CatalogEntryType>();
-            var cacheKey = $"CommerceGraphSearch:AllCatalogEntryTypes";
+            var cacheKey = "CommerceGraphSearch:AllCatalogEntryTypes";
             // A null Get is the only miss test; a cached value of another type comes back as an
             // empty list.
             if (_objectInstanceCache.Service.Get(cacheKey) == null)

@@ -145,7 +145,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
         {
             var root = _referenceConverter.Service.GetRootLink();
             // Returns the ids of every published catalog directly under the catalog root.
-            return _contentLoader.Service.GetChildren<CatalogContent>(root).Where(c => c.Status == EPiServer.Core.VersionStatus.Published).Select(c => c.CatalogId).ToList();
+            return _contentLoader.Service.GetChildren<CatalogContent>(root).Where(c => c.Status == VersionStatus.Published).Select(c => c.CatalogId).ToList();
         }
 
         private static bool IsNumeric(string input)

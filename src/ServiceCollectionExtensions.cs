@@ -62,7 +62,7 @@ namespace Optimizely.Commerce.GraphSearchProvider
                 if (so.Indexers == null || so.Indexers.Count == 0)
                 {
                     so.Indexers ??= new List<SearchIndexerOptions>();
-                    so.Indexers.Add(new Mediachase.Search.SearchIndexerOptions()
+                    so.Indexers.Add(new SearchIndexerOptions()
                     {
                         Name = "No Indexer",
                         Type = "no-indexer",

@@ -24,8 +24,7 @@ namespace Optimizely.Commerce.GraphSearchProvider.Internal
                     // whose JSON is null is stored as a null value.
                     if (searchResponseData.CatalogEntries.TryGetValue(sectionName, out var sectionElement))
                     {
-                        CatalogEntrySection catalogEntrySection = JsonSerializer.Deserialize<CatalogEntrySection>(sectionElement);
-                        result[sectionName] = catalogEntrySection;
+                        result[sectionName] = JsonSerializer.Deserialize<CatalogEntrySection>(sectionElement);
                     }
                 }
             }

@@ -13,7 +13,7 @@ namespace Optimizely.Commerce.GraphSearchProvider.Internal
     {
         private readonly List<ISearchDocument> _documents;
 
-        public int TotalCount { get; set; } = default!;
+        public int TotalCount { get; set; }
         public int Count => _documents.Count;
 
         public bool IsReadOnly => false;
@@ -29,7 +29,7 @@ namespace Optimizely.Commerce.GraphSearchProvider.Internal
 
             var documents = flattenedItems.Select(item => new GraphSearchDocument(item));
 
-            _documents = documents.Cast<ISearchDocument>().ToList() ?? [];
+            _documents = documents.Cast<ISearchDocument>().ToList();
         }
 
         public ISearchDocument this[int index]

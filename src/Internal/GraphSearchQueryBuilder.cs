@@ -40,10 +40,8 @@ namespace Optimizely.Commerce.GraphSearchProvider.Internal
             }
 
             // Returns an empty string when the builder yields no query.
-            var graphQuery = graphQueryBuilder.OperationName("CommerceQuery")
+            return graphQueryBuilder.OperationName("CommerceQuery")
                 .BuildQueries().GetQuery()?.Query ?? string.Empty;
-
-            return graphQuery;
         }
 
         /// <summary>

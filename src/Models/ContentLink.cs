@@ -5,8 +5,8 @@ namespace Optimizely.Commerce.GraphSearchProvider.Models
 {
     internal class ContentLink
     {
-        public int Id { get; set; } = default!;
-        public int WorkId { get; set; } = default!;
+        public int Id { get; set; }
+        public int WorkId { get; set; }
         public string ProviderName { get; set; } = string.Empty;
     }
 }

@@ -8,7 +8,7 @@ namespace Optimizely.Commerce.GraphSearchProvider.Models
     {
         public string SearchPhrase { get; set; } = string.Empty;
         public string[] Locale { get; set; } = Array.Empty<string>();
-        public int Limit { get; set; } = default!;
+        public int Limit { get; set; }
         public List<string> ClassTypes { get; set; } = new List<string> { };
         public List<string> CatalogNames { get; set; } = new List<string>();
     }
