@@ -14,10 +14,10 @@ namespace Optimizely.Commerce.GraphSearchProvider.Internal
     {
         public string BuildGraphQuery(QueryBuilderParameters queryBuilderParameters, bool isFullTextSearch = true)
         {
-            // 1. Get all entry types
+            // Get all entry types
             var allEntryTypes = CommerceEntryTypeExtensions.GetAllEntryTypes();
 
-            // 2. Build Graph query
+            // Build Graph query
             var graphQueryBuilder = new GraphQueryBuilder();
 
             // Get filtered entry types if class types are specified
